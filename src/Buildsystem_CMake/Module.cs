@@ -2,10 +2,18 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 
 internal class Module
 {
     private static Dictionary<string, Assembly> assemblies;
+
+    [ModuleInitializer]
+    internal static void Initialize()
+    {
+        assemblies = new Dictionary<string, Assembly>();
+        AppDomain.CurrentDomain.AssemblyResolve += OnResolveAssembly;
+    }
 
     private static Assembly OnResolveAssembly(object sender, ResolveEventArgs args)
     {
