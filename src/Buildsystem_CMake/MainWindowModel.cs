@@ -38,8 +38,8 @@ namespace Buildsystem_CMake
 
             RunUnittests = false;
             Buildtypes = new List<string>() { "Debug", "Release", "MinSizeRel", "RelWithDebInfo" };
-            var pathConfigCodesourceryXml = Path.Combine(Directory.GetCurrentDirectory(), "toolchains", "configurations.xml");
-            Processors = LoadConfiguration(pathConfigCodesourceryXml);
+            var pathConfigurationsXml = Path.Combine(Directory.GetCurrentDirectory(), "toolchains", "configurations.xml");
+            Processors = LoadConfiguration(pathConfigurationsXml);
             Generators = new List<string>() { "MinGW Makefiles", "Unix Makefiles" };
 
             if(ExistsOnPath("ninja.exe"))
@@ -55,14 +55,14 @@ namespace Buildsystem_CMake
             {
                 var serializer = new XmlSerializer(typeof(Cmake_configurations));
                 var cmake_configurations = (Cmake_configurations)serializer.Deserialize(reader);
-                List<ProcessType> redlist = new List<ProcessType>();
+                List<ProcessType> processors = new List<ProcessType>();
                 foreach (var configuration in cmake_configurations.Config)
                 {
                     var compilers = configuration.BuildCompiler.Select(c => c.Name).ToList();
-                    redlist.Add(new ProcessType(configuration.BuildImpl, configuration.BuildArch, compilers));
+                    processors.Add(new ProcessType(configuration.BuildImpl, configuration.BuildArch, compilers));
                 }
 
-                return redlist;
+                return processors;
             }
         }
 
